@@ -1,0 +1,7 @@
+namespace AM.Data.Share.Paths
+{
+    public interface IAmSharePath
+    {
+        AmEnvironmentPath Environment { get; }
+    }
+}
