@@ -45,7 +45,7 @@ namespace AM.Data.Manager.Export
                 environment = await importer.Import(amEnvFile.FullName, progress);
             }
 
-            CleanupUploadFolder(uploadDirectoryPath);
+            await CleanupUploadFolder(uploadDirectoryPath);
 
             return environment;
         }
