@@ -67,9 +67,9 @@ namespace AM.Data.Manager.Export
             try
             {
                 var regex = new Regex(EnvironmentXmlRegex, RegexOptions.IgnoreCase);
-                var eItem = zip.Entries.First(e => regex.IsMatch(e.FullName));
+                var environmentXmlEntry = zip.Entries.First(e => regex.IsMatch(e.FullName));
 
-                var environmentDocument = await GetEnvironmentDocument(eItem);
+                var environmentDocument = await GetEnvironmentDocument(environmentXmlEntry);
 
                 environmentInfo.Id = Guid.Parse(environmentDocument.Root.Element("Id").Value);
                 environmentInfo.Name = environmentDocument.Root.Element("Name").Value;
